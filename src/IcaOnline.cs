@@ -547,15 +547,15 @@ namespace LanriVo.NetInterface
                                 sb.Append(sbSave);
                             }
 
-                            // A negative remainder is written with quantity -1 while the amount
-                            // also stays negative.
+                            // A negative remainder is written with quantity -1 and the amount
+                            // without its sign, so quantity times amount carries the sign.
                             if (moms < 0)
                             {
                                 sb.Append("0;");
                                 sb.Append("Varor momsfria;");
                                 sb.Append(";");
                                 sb.Append("-1;");
-                                sb.AppendFormat("{0};", moms.ToString());
+                                sb.AppendFormat("{0};", (-moms).ToString());
                                 sb.Append("0;");
                                 sb.AppendFormat("{0}", tmpNr.ToString());
                                 sb.Append(";" + costCenter + ";");
