@@ -44,8 +44,8 @@ namespace LanriVo.NetInterface
                 record.AddOrder(count, item);            
 
                 // Child tables are walked up to three levels below the order, and each row found
-                // is passed to AddRow with its table name. Rows at the fourth level are read but
-                // not added.
+                // is passed to AddRow once with its table name. Rows at the fourth level are not
+                // read.
                 foreach (DataRelation rsType in dtr.ChildRelations)
                 {
                     DataTable tmType = rsType.ChildTable;
@@ -55,13 +55,14 @@ namespace LanriVo.NetInterface
                         foreach (DataRelation rsType2 in tmType.ChildRelations)
                         {
                             // GetChildRows uses the outer relation, so the same child rows are
-                            // added again for each relation of the child table.
+                            // read again for each relation of the child table; they are added
+                            // only with the first.
                             dr = item.GetChildRows(rsType);
 
                             foreach (DataRow itType in dr)
                             {
                                 DataRow drType = itType;
-                                record.AddRow(noRows, tmType.TableName, drType);
+                                if (rsType2 == tmType.ChildRelations[0]) record.AddRow(noRows, tmType.TableName, drType);
                                 DataTable tmType2 = rsType2.ChildTable;
                                 if (tmType2.ChildRelations.Count > 0)
                                 {
@@ -72,7 +73,7 @@ namespace LanriVo.NetInterface
                                         foreach (DataRow itType2 in dr2)
                                         {
                                             DataRow drType2 = itType2;
-                                            record.AddRow(noRows, tmType2.TableName, drType2);
+                                            if (rsType3 == tmType2.ChildRelations[0]) record.AddRow(noRows, tmType2.TableName, drType2);
                                             DataTable tmType3 = rsType3.ChildTable;
 
                                             if (tmType3.ChildRelations.Count > 0)
@@ -84,6 +85,7 @@ namespace LanriVo.NetInterface
                                                     foreach (DataRow itType3 in dr3)
                                                     {
                                                         DataRow drType3 = itType3;                                                        
+                                                        if (rsType4 == tmType3.ChildRelations[0]) record.AddRow(noRows, tmType3.TableName, drType3);
                                                     }
                                                 }
                                             }
@@ -195,9 +197,10 @@ namespace LanriVo.NetInterface
 
             string adress = row.ItemArray[row.Table.Columns["companyAddress"].Ordinal].ToString();
             string nor = adress;
-            // companyAddress must contain at least two commas; the parts are written in the order
-            // first, third, second, and fewer parts throws IndexOutOfRangeException.
+            // companyAddress holds up to three parts split by commas; they are written in the order
+            // first, third, second, and a missing part is written empty.
             string[] fortnox = nor.Split(new Char[] { ',' });
+            if (fortnox.Length < 3) Array.Resize(ref fortnox, 3);
             String akt = string.Empty;
                       
             if (row.Table.Columns.Contains("soCustomerNumber"))

@@ -64,8 +64,8 @@ namespace LanriVo.NetInterface
         private PrinterSettings printerSettings;
 
         /// <summary>
-        /// Created lazily by CreateAppDomain and unloaded only by "Terminate". zipDomain and
-        /// mailDomain are never unloaded here.
+        /// Created lazily by CreateAppDomain and unloaded only by "Terminate". Each feature's
+        /// handler is created in its own domain.
         /// </summary>
         AppDomain searchDomain;
         AppDomain babsDomain;
@@ -120,7 +120,7 @@ namespace LanriVo.NetInterface
 
                     // Releases the handlers and their domains. A domain is unloaded only if its
                     // handler was non-null, so a domain whose handler was already cleared stays
-                    // loaded.
+                    // loaded; the Zip and Mail domains are unloaded whenever they exist.
                     case "Terminate":
                         // Closes each handler before unloading its domain, so the handler's Close
                         // runs while the domain is still loaded.
@@ -176,6 +176,14 @@ namespace LanriVo.NetInterface
                             }
                         }
 
+                        // Like Cash, Zip and Mail have no Close call here.
+                        netZip = null;
+                        netMail = null;
+                        if (zipDomain != null) AppDomain.Unload(zipDomain);
+                        if (mailDomain != null) AppDomain.Unload(mailDomain);
+                        zipDomain = null;
+                        mailDomain = null;
+
                         // The FTP handler lives in this domain, so only the reference is dropped.
                         if (netFtp != null)
                         {
@@ -191,7 +199,7 @@ namespace LanriVo.NetInterface
                         if (babsDomain==null) this.CreateAppDomain("Babs");
                         if (netBabs == null)
                         {
-                            netBabs = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetBpti") as NetBpti;
+                            netBabs = babsDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetBpti") as NetBpti;
                         }
 
                         returnResult = netBabs.Start(inputParameter);
@@ -212,7 +220,7 @@ namespace LanriVo.NetInterface
                         if (babsDomain==null) this.CreateAppDomain("Babs");
                         if (netBabs == null)
                         {
-                            netBabs = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetBpti") as NetBpti;
+                            netBabs = babsDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetBpti") as NetBpti;
                         }
 
                         // Returns the batch status directly and never sets ReturnResult.
@@ -234,7 +242,7 @@ namespace LanriVo.NetInterface
                         if (searchDomain==null) this.CreateAppDomain("Search");
                         if (netSearch == null)
                         {
-                            netSearch = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetSearch") as NetSearch;
+                            netSearch = searchDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetSearch") as NetSearch;
                         }
 
                         // Starts the search in the background. ReturnResult is cleared so the host
@@ -247,7 +255,7 @@ namespace LanriVo.NetInterface
                         if (searchDomain==null) this.CreateAppDomain("Search");
                         if (netSearch == null)
                         {
-                            netSearch = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetSearch") as NetSearch;
+                            netSearch = searchDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetSearch") as NetSearch;
                         }
 
                         returnResult = netSearch.Start(inputParameter);
@@ -259,7 +267,7 @@ namespace LanriVo.NetInterface
                         if (cashDomain==null) this.CreateAppDomain("Cash");
                         if (netCash == null)
                         {
-                            netCash = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCash") as NetCash;
+                            netCash = cashDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCash") as NetCash;
                         }
 
                         returnResult = netCash.Start(inputParameter);
@@ -326,7 +334,7 @@ namespace LanriVo.NetInterface
                         if (reportDomain==null) this.CreateAppDomain("Report");
                         if (netRapport == null)
                         {
-                            netRapport = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetRapport") as NetRapport;
+                            netRapport = reportDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetRapport") as NetRapport;
                         }
 
                         returnResult = netRapport.Start(inputParameter);
@@ -361,7 +369,7 @@ namespace LanriVo.NetInterface
 
                         if (netZip == null)
                         {
-                            netZip = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetZip") as NetZip;
+                            netZip = zipDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetZip") as NetZip;
                         }
                         returnResult = netZip.Start(inputParameter);
                         // The host receives "1" for status 1 and "0" for any other status.
@@ -373,7 +381,7 @@ namespace LanriVo.NetInterface
                         if (crDomain==null) this.CreateAppDomain("Crystal");
                         if (netCrystal == null)
                         {
-                            netCrystal = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
+                            netCrystal = crDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
                         }
 
                         // The three Crystal features share one handler and differ only by the mode
@@ -385,7 +393,7 @@ namespace LanriVo.NetInterface
                         if (crDomain==null) this.CreateAppDomain("Crystal");
                         if (netCrystal == null)
                         {
-                            netCrystal = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
+                            netCrystal = crDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
                         }
 
                         returnResult = netCrystal.Start("Print", inputParameter);
@@ -396,7 +404,7 @@ namespace LanriVo.NetInterface
                         if (crDomain==null) this.CreateAppDomain("Crystal");
                         if (netCrystal == null)
                         {
-                            netCrystal = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
+                            netCrystal = crDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
                         }
 
                         returnResult = netCrystal.Start("Export", inputParameter);
@@ -407,7 +415,7 @@ namespace LanriVo.NetInterface
                         if (mailDomain == null) this.CreateAppDomain("Mail");
                         if (netMail == null)
                         {
-                            netMail = AppDomain.CurrentDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetMail") as NetMail;
+                            netMail = mailDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetMail") as NetMail;
                         }
 
                         returnResult = netMail.Start(inputParameter);

@@ -63,6 +63,25 @@ namespace LanriVo.NetInterface.Tests
             Assert.DoesNotContain(lines, l => l.StartsWith(Kund1 + "0;Varor momsfria;"));
         }
 
+        [Fact]
+        public void IcaOnline_ChildTablesWithTablesOfTheirOwnAddEachRowOnce()
+        {
+            string[] lines = Export("orders.xml", xml => xml
+                .Replace("<amount>5</amount>", "<amount>5</amount><articles><sku>7310</sku></articles><stores><store>12</store></stores>")
+                .Replace("<productSkuId>7330</productSkuId>", "<productSkuId>7330</productSkuId><ean><code>1</code></ean><brand><name>Vo</name></brand>")
+                .Replace("<vatPercent>12</vatPercent><amount>20.00</amount>", "<vatPercent>12</vatPercent><amount>20.00</amount><account><number>3002</number></account><note><text>Mjölk</text></note>"));
+
+            Assert.Equal(Export("orders.xml"), lines);
+        }
+
+        [Fact]
+        public void IcaOnline_AddressWithFewerPartsWritesTheMissingOnesEmpty()
+        {
+            string[] lines = Export("orders.xml", xml => xml.Replace("Torget 2,Lund,222 20", "Torget 2,Lund"));
+
+            Assert.Contains("SO-9;Vo HB;Torget 2;;Lund;9690005678;2;N;;Kvitto : R-2;;;;;;2;Butik 14;", lines);
+        }
+
         [Theory]
         [InlineData("4", true, false, true)]
         [InlineData("6", true, true, false)]

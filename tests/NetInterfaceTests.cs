@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
+using System.Runtime.Remoting;
 using Xunit;
 
 namespace LanriVo.NetInterface.Tests
@@ -64,6 +66,7 @@ namespace LanriVo.NetInterface.Tests
             Assert.Equal(1, Run("BabsClose", string.Empty));
             Assert.Equal(1, Run("Babs", "125.50"));
             Assert.Equal("125.50", net.ReturnResult);
+            Assert.True(RemotingServices.IsTransparentProxy(typeof(NetInterface).GetField("netBabs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(net)));
             Assert.Equal(0, Run("Babs", "abc"));
             Assert.Equal("125.50", net.ReturnResult);
             Assert.Equal(1, Run("BabsClose", string.Empty));

@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace LanriVo.NetClient
 {
-    public class NetBpti
+    public class NetBpti : MarshalByRefObject
     {
         private decimal total = 0;
         private string returnResult = string.Empty;

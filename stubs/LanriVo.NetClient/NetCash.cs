@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace LanriVo.NetClient
 {
-    public class NetCash
+    public class NetCash : MarshalByRefObject
     {
         private decimal drawer = 0;
         private string returnResult = string.Empty;

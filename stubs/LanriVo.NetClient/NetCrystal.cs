@@ -5,7 +5,7 @@ using System.IO;
 
 namespace LanriVo.NetClient
 {
-    public class NetCrystal
+    public class NetCrystal : MarshalByRefObject
     {
         private string report;
         private string returnResult = string.Empty;

@@ -5,7 +5,7 @@ using System.Net.Mail;
 
 namespace LanriVo.NetClient
 {
-    public class NetMail
+    public class NetMail : MarshalByRefObject
     {
         private string returnResult = string.Empty;
 

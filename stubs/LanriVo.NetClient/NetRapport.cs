@@ -5,7 +5,7 @@ using System.IO;
 
 namespace LanriVo.NetClient
 {
-    public class NetRapport
+    public class NetRapport : MarshalByRefObject
     {
         private string report = string.Empty;
         private string returnResult = string.Empty;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace LanriVo.NetClient
 {
-    public class NetSearch
+    public class NetSearch : MarshalByRefObject
     {
         private Task<int> search;
         private string returnResult = string.Empty;

@@ -6,7 +6,7 @@ using System.IO.Compression;
 
 namespace LanriVo.NetClient
 {
-    public class NetZip
+    public class NetZip : MarshalByRefObject
     {
         public int Start(string input)
         {
