@@ -101,9 +101,7 @@ namespace LanriVo.NetInterface
         /// </summary>
         public int StartFunction()
         {
-            // This local shadows the ReturnResult field. Statements through "this." write the
-            // string result; the bare name is the integer status.
-            int returnResult = 0;
+            int status = 0;
             try
             {
                 switch (function)
@@ -202,17 +200,17 @@ namespace LanriVo.NetInterface
                             netBabs = babsDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetBpti") as NetBpti;
                         }
 
-                        returnResult = netBabs.Start(inputParameter);
+                        status = netBabs.Start(inputParameter);
                         // For most features, status 1 means a result string is available to copy.
-                        if (returnResult==1) this.returnResult = netBabs.ReturnResult;
+                        if (status==1) this.returnResult = netBabs.ReturnResult;
                         break;
 
                     case "BabsClose":
                         // Closing with no live handler counts as success, so the host may call
                         // Close unconditionally.
                         if (netBabs == null) return 1;
-                        returnResult = netBabs.Close();
-                        if (returnResult==1) this.returnResult = netBabs.ReturnResult;
+                        status = netBabs.Close();
+                        if (status==1) this.returnResult = netBabs.ReturnResult;
                         break;
 
                     case "BabsBatch":
@@ -228,14 +226,14 @@ namespace LanriVo.NetInterface
                        
                     case "BabsBatchClose":
                         if (netBabs == null) return 1;
-                        returnResult = netBabs.Close();
-                        if (returnResult == 1) this.returnResult = netBabs.ReturnResult;
+                        status = netBabs.Close();
+                        if (status == 1) this.returnResult = netBabs.ReturnResult;
                         break;
 
                     case "SökClose":
                         if (netSearch == null) return 1;
-                        returnResult = netSearch.Close();
-                        if (returnResult==1) this.returnResult = netSearch.ReturnResult;
+                        status = netSearch.Close();
+                        if (status==1) this.returnResult = netSearch.ReturnResult;
                         break;
 
                     case "SökThread":
@@ -247,7 +245,7 @@ namespace LanriVo.NetInterface
 
                         // Starts the search in the background. ReturnResult is cleared so the host
                         // does not read a stale search result.
-                        returnResult = netSearch.StartThread(inputParameter);
+                        status = netSearch.StartThread(inputParameter);
                         this.returnResult = string.Empty;
                         break;
 
@@ -258,8 +256,8 @@ namespace LanriVo.NetInterface
                             netSearch = searchDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetSearch") as NetSearch;
                         }
 
-                        returnResult = netSearch.Start(inputParameter);
-                        if (returnResult==1) this.returnResult = netSearch.ReturnResult;
+                        status = netSearch.Start(inputParameter);
+                        if (status==1) this.returnResult = netSearch.ReturnResult;
 
                         break;
 
@@ -270,19 +268,19 @@ namespace LanriVo.NetInterface
                             netCash = cashDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCash") as NetCash;
                         }
 
-                        returnResult = netCash.Start(inputParameter);
+                        status = netCash.Start(inputParameter);
                         // Unlike the other features, Cash copies its result on status 0.
-                        if (returnResult==0) this.returnResult = netCash.ReturnResult;
+                        if (status==0) this.returnResult = netCash.ReturnResult;
                         break;
 
                     case "Printer":
-                        PrintDialog printDialog1 = new PrintDialog();
+                        PrintDialog printDialog = new PrintDialog();
                          // Reuses the last chosen settings, so the dialog reopens on the printer
                          // picked earlier in this session.
-                         if (printerSettings != null) printDialog1.PrinterSettings = printerSettings;
-                        if (printDialog1.ShowDialog() == DialogResult.OK)
+                         if (printerSettings != null) printDialog.PrinterSettings = printerSettings;
+                        if (printDialog.ShowDialog() == DialogResult.OK)
                         {
-                            printerSettings = printDialog1.PrinterSettings;
+                            printerSettings = printDialog.PrinterSettings;
                         }
                         // If the dialog is cancelled, the previous choice (or empty) is returned.
                         // The dialog itself never clears it.
@@ -337,14 +335,14 @@ namespace LanriVo.NetInterface
                             netRapport = reportDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetRapport") as NetRapport;
                         }
 
-                        returnResult = netRapport.Start(inputParameter);
-                        if (returnResult==1) this.returnResult = netRapport.ReturnResult;
+                        status = netRapport.Start(inputParameter);
+                        if (status==1) this.returnResult = netRapport.ReturnResult;
                         break;
 
                     case "RapportClose":
                         if (netRapport == null) return 1;
-                        returnResult = netRapport.Close();
-                        if (returnResult==1) this.returnResult = netRapport.ReturnResult;
+                        status = netRapport.Close();
+                        if (status==1) this.returnResult = netRapport.ReturnResult;
                         break;
 
                     case "FtpLoad":
@@ -354,14 +352,14 @@ namespace LanriVo.NetInterface
                             netFtp = new NetFtpLoad();
                         }
 
-                        returnResult = netFtp.Start(inputParameter);
-                        if (returnResult==1) this.returnResult = netFtp.ReturnResult;
+                        status = netFtp.Start(inputParameter);
+                        if (status==1) this.returnResult = netFtp.ReturnResult;
                         break;
 
                     case "FtpClose":
                         if (netFtp == null) return 1;
-                        returnResult = netFtp.Close();
-                        if (returnResult==1) this.returnResult = netFtp.ReturnResult;
+                        status = netFtp.Close();
+                        if (status==1) this.returnResult = netFtp.ReturnResult;
                         break;
 
                     case "Zip":
@@ -371,9 +369,9 @@ namespace LanriVo.NetInterface
                         {
                             netZip = zipDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetZip") as NetZip;
                         }
-                        returnResult = netZip.Start(inputParameter);
+                        status = netZip.Start(inputParameter);
                         // The host receives "1" for status 1 and "0" for any other status.
-                        if (returnResult == 1) this.returnResult = "1";
+                        if (status == 1) this.returnResult = "1";
                         else this.returnResult = "0";
                         break;
 
@@ -386,8 +384,8 @@ namespace LanriVo.NetInterface
 
                         // The three Crystal features share one handler and differ only by the mode
                         // string passed as the first argument.
-                        returnResult = netCrystal.Start("Preview", inputParameter);
-                        if (returnResult == 1) this.returnResult = netCrystal.ReturnResult;
+                        status = netCrystal.Start("Preview", inputParameter);
+                        if (status == 1) this.returnResult = netCrystal.ReturnResult;
                         break;
                     case "CrystalPrint":
                         if (crDomain==null) this.CreateAppDomain("Crystal");
@@ -396,8 +394,8 @@ namespace LanriVo.NetInterface
                             netCrystal = crDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
                         }
 
-                        returnResult = netCrystal.Start("Print", inputParameter);
-                        if (returnResult == 1) this.returnResult = netCrystal.ReturnResult;
+                        status = netCrystal.Start("Print", inputParameter);
+                        if (status == 1) this.returnResult = netCrystal.ReturnResult;
                         break;
 
                     case "CrystalExport":
@@ -407,8 +405,8 @@ namespace LanriVo.NetInterface
                             netCrystal = crDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetCrystal") as NetCrystal;
                         }
 
-                        returnResult = netCrystal.Start("Export", inputParameter);
-                        if (returnResult == 1) this.returnResult = netCrystal.ReturnResult;
+                        status = netCrystal.Start("Export", inputParameter);
+                        if (status == 1) this.returnResult = netCrystal.ReturnResult;
                         break;
 
                     case "SmtpMail":
@@ -418,11 +416,11 @@ namespace LanriVo.NetInterface
                             netMail = mailDomain.CreateInstanceAndUnwrap("LanriVo.NetClient, Version=1.0.0.0, Culture=neutral, PublicKeyToken=51be57e27453c25b", "LanriVo.NetClient.NetMail") as NetMail;
                         }
 
-                        returnResult = netMail.Start(inputParameter);
-                        if (returnResult == 1) this.returnResult = netMail.ReturnResult;
+                        status = netMail.Start(inputParameter);
+                        if (status == 1) this.returnResult = netMail.ReturnResult;
                         break;
                 }
-                return returnResult;
+                return status;
 
             }
             catch (Exception e)
@@ -430,7 +428,7 @@ namespace LanriVo.NetInterface
                 // Every failure is shown to the user in a dialog, not thrown back to COM. The
                 // return value is whatever status was set before the throw, usually 0.
                 MessageBox.Show("Exception : " + e.Message + "\n" + (e.InnerException != null ? e.InnerException.Message : string.Empty), "NetInterface");
-                return returnResult;
+                return status;
             }
         }
 
@@ -505,8 +503,7 @@ namespace LanriVo.NetInterface
             setup.LoaderOptimization = LoaderOptimization.SingleDomain;
             Evidence evidence = AppDomain.CurrentDomain.Evidence;
             Evidence partialEvidence = new Evidence();
-            Zone mZone;
-            mZone = mZone = new Zone(SecurityZone.MyComputer);
+            Zone mZone = new Zone(SecurityZone.MyComputer);
             partialEvidence.AddHost(mZone);
             // The grant set starts unrestricted, so the added permissions do not narrow it.
             PermissionSet permissionSet = new PermissionSet(PermissionState.Unrestricted);
@@ -520,7 +517,7 @@ namespace LanriVo.NetInterface
                     break;
 
                 case "Cash":
-                    cashDomain = AppDomain.CreateDomain("CashDomain", partialEvidence, setup, permissionSet, null); ;
+                    cashDomain = AppDomain.CreateDomain("CashDomain", partialEvidence, setup, permissionSet, null);
                     break;
 
                 case "Report":
