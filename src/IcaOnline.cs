@@ -59,9 +59,8 @@ namespace LanriVo.NetInterface
                             // only with the first.
                             dr = item.GetChildRows(rsType);
 
-                            foreach (DataRow itType in dr)
+                            foreach (DataRow drType in dr)
                             {
-                                DataRow drType = itType;
                                 if (rsType2 == tmType.ChildRelations[0]) record.AddRow(noRows, tmType.TableName, drType);
                                 DataTable tmType2 = rsType2.ChildTable;
                                 if (tmType2.ChildRelations.Count > 0)
@@ -70,9 +69,8 @@ namespace LanriVo.NetInterface
                                     {
                                         dr2 = drType.GetChildRows(rsType2);
 
-                                        foreach (DataRow itType2 in dr2)
+                                        foreach (DataRow drType2 in dr2)
                                         {
-                                            DataRow drType2 = itType2;
                                             if (rsType3 == tmType2.ChildRelations[0]) record.AddRow(noRows, tmType2.TableName, drType2);
                                             DataTable tmType3 = rsType3.ChildTable;
 
@@ -82,9 +80,8 @@ namespace LanriVo.NetInterface
                                                 {
                                                     dr3 = drType2.GetChildRows(rsType3);
 
-                                                    foreach (DataRow itType3 in dr3)
+                                                    foreach (DataRow drType3 in dr3)
                                                     {
-                                                        DataRow drType3 = itType3;                                                        
                                                         if (rsType4 == tmType3.ChildRelations[0]) record.AddRow(noRows, tmType3.TableName, drType3);
                                                     }
                                                 }
@@ -92,9 +89,8 @@ namespace LanriVo.NetInterface
                                             else
                                             {
                                                 dr3 = drType2.GetChildRows(rsType3);
-                                                foreach (DataRow itType3 in dr3)
+                                                foreach (DataRow drType3 in dr3)
                                                 {
-                                                    DataRow drType3 = itType3;
                                                     record.AddRow(noRows ,tmType3.TableName, drType3);                                                    
                                                 }
                                             }
@@ -106,9 +102,8 @@ namespace LanriVo.NetInterface
                                 else
                                 {
                                     dr2 = drType.GetChildRows(rsType2);
-                                    foreach (DataRow itType2 in dr2)
+                                    foreach (DataRow drType2 in dr2)
                                     {
-                                        DataRow drType2 = itType2;
                                         record.AddRow(noRows ,tmType2.TableName, drType2);                                        
                                     }
                                 }
@@ -119,9 +114,8 @@ namespace LanriVo.NetInterface
                     else
                     {
                         dr = item.GetChildRows(rsType);
-                        foreach (DataRow itType in dr)
+                        foreach (DataRow drType in dr)
                         {
-                            DataRow drType = itType;
                             record.AddRow(noRows ,tmType.TableName, drType);                            
                         }
                     }
@@ -196,10 +190,9 @@ namespace LanriVo.NetInterface
             sb.Length = 0;            
 
             string adress = row.ItemArray[row.Table.Columns["companyAddress"].Ordinal].ToString();
-            string nor = adress;
             // companyAddress holds up to three parts split by commas; they are written in the order
             // first, third, second, and a missing part is written empty.
-            string[] fortnox = nor.Split(new Char[] { ',' });
+            string[] fortnox = adress.Split(new Char[] { ',' });
             if (fortnox.Length < 3) Array.Resize(ref fortnox, 3);
             String akt = string.Empty;
                       
@@ -528,12 +521,12 @@ namespace LanriVo.NetInterface
                         // tSum includes freight, so exVatTotal is compared against goods plus
                         // shipping amounts; the remainder is booked as VAT-free goods.
                         decimal moms = (exVatTotal - tSum);
-                        // new decimal(5, 0, 0, false, 1) is 0.5; a gap of half a unit or less
+                        // A gap of half a unit or less
                         // between exVatTotal and the summed per-rate amounts is treated as
                         // rounding and produces no VAT-free line. Example: exVatTotal 100.00,
                         // rates summing to 99.70 gives 0.30, no line; summing to 80.00 gives a
                         // 20.00 VAT-free line.
-                        if (Math.Abs(moms) > new decimal(5, 0, 0, false, 1))
+                        if (Math.Abs(moms) > 0.5m)
                         {
                             if (moms > 0)
                             {
