@@ -64,8 +64,8 @@ namespace LanriVo.NetInterface
         private PrinterSettings printerSettings;
 
         /// <summary>
-        /// Created lazily by CreateAppDomain and unloaded only by "Terminate". Each feature's
-        /// handler is created in its own domain.
+        /// Created lazily by CreateAppDomain and unloaded only by "Terminate". Each feature but
+        /// FtpLoad creates its handler in its own domain.
         /// </summary>
         AppDomain searchDomain;
         AppDomain babsDomain;

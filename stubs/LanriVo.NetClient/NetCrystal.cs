@@ -7,7 +7,6 @@ namespace LanriVo.NetClient
 {
     public class NetCrystal : MarshalByRefObject
     {
-        private string report;
         private string returnResult = string.Empty;
 
         public string ReturnResult
@@ -35,13 +34,11 @@ namespace LanriVo.NetClient
                 default:
                     return 0;
             }
-            report = inp[0];
             return 1;
         }
 
         public int Close()
         {
-            report = null;
             return 1;
         }
     }
